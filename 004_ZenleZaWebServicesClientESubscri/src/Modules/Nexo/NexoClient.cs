@@ -1,5 +1,4 @@
 using ZenleZa.WebServices.Client.ESubscription.Modules.Nexo.Dto;
-using ZenleZa.WebServices.Extensions.Http.Dto;
 using ZenleZa.WebServices.Extensions.Http;
 using Newtonsoft.Json;
 using System.Net.Http;
