@@ -245,6 +245,7 @@ namespace ZenleZa.Quaralix.Backup
 			_parameters.Add(new Parameter(ProductNameParameter, "Nexo") { Help = "nazwa produktu (opcjonalnie; domyślnie: nexo)" });
 			_parameters.Add(new Parameter(BackupSettingsFileParameter, string.Empty) { Help = "ścieżka do pliku z parametrami archiwizacji" });
 			_parameters.Add(new Parameter(SettingsParameter, string.Empty) { Help = "dane do połączenia z serwerem SQL i parametry archiwizacji" });
+			_parameters.Add(Parameters.CreateSwitch(ReadFromStandardInputParameter, false, "wczytaj dane do połączenia z serwerem SQL i parametry archiwizacji ze standardowego wejścia"));
 			_parameters.Add(new Parameter(LogParameter, string.Empty) { Help = "ścieżka do pliku logu (opcjonalnie; brak ścieżki = brak zapisów do logu)" });
 			_parameters.Add(Parameters.CreateSwitch(NoWindowParameter, false, "nie pokazuj okna tej aplikacji (domyślnie: pokazuj)"));
 			_parameters.Add(Parameters.CreateSwitch(HelpParameter, false, "wyświetl pomoc"));

@@ -11,9 +11,9 @@ internal class Program
         // This stays 1 when Workflow throws, so the process exits with a failure code.
         var result = 1;
 
-        ApplicationLog.Clean();
-
         var log = new WorkflowLogWrapper(ApplicationLog.Get());
+
+        ApplicationLog.Clean();
 
         LogStart(log, args);
 
