@@ -105,7 +105,7 @@ namespace ZenleZa.Quaralix.Launcher.Workflow
 			{
 				connection.Open();
 
-				string serverFile = Path.Combine((string)directoryCommand.ExecuteScalar(), $"{database}_{DateTime.Now:yyyyMMddHHmmss}.bak");
+				string serverFile = Path.Combine((string)directoryCommand.ExecuteScalar(), $"{database}_{Guid.NewGuid():N}.bak");
 
 				backupCommand.Parameters.AddWithValue("@database", database);
 				backupCommand.Parameters.AddWithValue("@path", serverFile);
@@ -132,7 +132,7 @@ namespace ZenleZa.Quaralix.Launcher.Workflow
 
 				using (ZipOutputStream archive = new ZipOutputStream(target))
 				{
-					ZipEntry entry = new ZipEntry(Path.GetFileNameWithoutExtension(destination) + ".bak") { DateTime = DateTime.Now, Size = source.Length };
+					ZipEntry entry = new ZipEntry(Path.GetFileNameWithoutExtension(destination) + ".bak") { DateTime = DateTime.Now };
 
 					if (settings.EncryptArchive)
 					{
