@@ -452,7 +452,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
             //
             AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             AutoScaleMode = AutoScaleMode.Font;
-            AutoSize = true;
+            AutoSize = false;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Controls.Add(cancelButton);
             Controls.Add(pictureBox1);

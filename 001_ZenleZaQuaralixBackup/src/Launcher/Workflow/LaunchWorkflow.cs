@@ -16,7 +16,7 @@ namespace ZenleZa.Quaralix.Launcher.Workflow
 		{
 			get
 			{
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), @"ZenleZa\InsLauncherNet");
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "ZenleZa", "InsLauncherNet");
 			}
 		}
 
