@@ -201,30 +201,37 @@ namespace ZenleZa.Quaralix.BackupTransfer
             worker.WaitForExit();
             File.Delete(startupFileName);
 
+            bool ended;
+
             lock (_lock)
             {
-                if (worker != _worker)
-                {
-                    return;
-                }
+                // A stopped or cancelled worker's end changes nothing.
+                ended = worker == _worker;
 
-                _worker = null;
-
-                if (worker.ExitCode == 0)
+                if (ended)
                 {
-                    Finish();
-                }
-                else
-                {
-                    string errors = errorOutput.Result.Trim();
-                    string message = errors.Split('\n').Last().Trim();
+                    _worker = null;
 
-                    Fail(message.Length > 0 ? message : "Kod wyjścia programu wysyłającego: " + worker.ExitCode, errors + Environment.NewLine + "Kod wyjścia: " + worker.ExitCode);
+                    if (worker.ExitCode == 0)
+                    {
+                        Finish();
+                    }
+                    else
+                    {
+                        string errors = errorOutput.Result.Trim();
+                        string message = errors.Split('\n').Last().Trim();
+
+                        Fail(message.Length > 0 ? message : "Kod wyjścia programu wysyłającego: " + worker.ExitCode, errors + Environment.NewLine + "Kod wyjścia: " + worker.ExitCode);
+                    }
                 }
             }
 
-            Raise(nameof(State));
             worker.Dispose();
+
+            if (ended)
+            {
+                Raise(nameof(State));
+            }
         }
 
         /// <summary>
