@@ -452,6 +452,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
             //
             AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
             AutoScaleMode = AutoScaleMode.Font;
+            // MonitorForm sets each row's width; sizing to the contents made Mono narrow the rows at every layout.
             AutoSize = false;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
             Controls.Add(cancelButton);
