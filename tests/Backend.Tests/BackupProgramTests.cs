@@ -113,6 +113,8 @@ public class BackupProgramTests(BackupServer server)
         var applicationLog = Path.Combine(BackupTaskSettings.DefaultLogDirectory, "BackupLog.txt");
         Directory.CreateDirectory(BackupTaskSettings.DefaultLogDirectory);
         File.WriteAllText(applicationLog, $"{DateTime.Now.AddDays(-31):yyyy-MM-dd HH:mm:ss}\tINFO\twygasły wpis\nślad wygasłego wpisu\n");
+        // As in a new process, where the log is not made yet.
+        typeof(ApplicationLog).GetField("_log", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
         BackupServer.Run([.. server.Connection(), $"/Log={taskLog}", "/ArchivePassword=tajne", "/Settings="]);
 
