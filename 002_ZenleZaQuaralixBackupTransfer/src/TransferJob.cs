@@ -159,12 +159,7 @@ namespace ZenleZa.Quaralix.BackupTransfer
         public void Cancel()
         {
             Stop();
-            File.Delete(_jobFileName);
-
-            if (ErrorFileName != null)
-            {
-                File.Delete(ErrorFileName);
-            }
+            DeleteJobFiles();
         }
 
         private void Follow(Process worker, string startupFileName)
@@ -239,12 +234,7 @@ namespace ZenleZa.Quaralix.BackupTransfer
         /// </summary>
         private void Finish()
         {
-            File.Delete(_jobFileName);
-
-            if (ErrorFileName != null)
-            {
-                File.Delete(ErrorFileName);
-            }
+            DeleteJobFiles();
 
             if (Definition.BackupRetention == BackupRetention.DeleteBackupAfterTransfer)
             {
@@ -263,6 +253,16 @@ namespace ZenleZa.Quaralix.BackupTransfer
             File.WriteAllText(ErrorFileName, details);
             ErrorMessage = message;
             _state = TransferJobState.Failed;
+        }
+
+        private void DeleteJobFiles()
+        {
+            File.Delete(_jobFileName);
+
+            if (ErrorFileName != null)
+            {
+                File.Delete(ErrorFileName);
+            }
         }
 
         private void Raise(string propertyName)
