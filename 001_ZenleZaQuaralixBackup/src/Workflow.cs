@@ -46,7 +46,7 @@ namespace ZenleZa.Quaralix.Backup
 			if (_args.IsHelpSet || _args.Errors.Any())
 			{
 				DisplayErrorsAndUsage();
-				return 0;
+				return _args.Errors.Any() ? 1 : 0;
 			}
 
 			_taskSettings = BackupSettingsFactory.GetTaskSettings(_args, _log);

@@ -26,7 +26,7 @@ public class BackupProgramTests(BackupServer server)
         Assert.Equal(0, exit);
         Assert.Contains("Lista parametrów:", help);
         Assert.Contains("/ReadFromStandardInput", help);
-        Assert.Equal(0, errorExit);
+        Assert.Equal(1, errorExit);
         Assert.Contains("brakujący parametr: /Database=\nbrakujący parametr: /Server=\nbrakujący parametr: /ServerUser=", errors.ReplaceLineEndings("\n"));
         Assert.Contains("Użycie:", errors);
     }
