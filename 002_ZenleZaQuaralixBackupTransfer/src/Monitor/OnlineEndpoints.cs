@@ -80,9 +80,9 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
                         string line = null;
                         while ((line = streamReader.ReadLine()) != null)
                         {
-                            // "WebHelp=a=b" keeps only "a". Keys are not trimmed, so " WebHelp"
+                            // "WebHelp=a=b" keeps "a=b". Keys are not trimmed, so " WebHelp"
                             // does not match. A later duplicate key wins.
-                            var splits = line.Split('=');
+                            var splits = line.Split(new[] { '=' }, 2);
 
                             if (splits.Length < 2)
                             {
