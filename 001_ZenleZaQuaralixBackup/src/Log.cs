@@ -63,7 +63,7 @@ namespace ZenleZa.Quaralix.Backup
 		{
 			string directory = Path.GetDirectoryName(_path);
 
-			if (!string.IsNullOrEmpty(directory) && !Directory.Exists(Path.GetDirectoryName(_path)))
+			if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 			{
 				Directory.CreateDirectory(directory);
 			}

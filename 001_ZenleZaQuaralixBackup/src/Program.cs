@@ -43,7 +43,7 @@ internal class Program
         // Arguments that contain "Password" or start with "/Settings=" are logged only up to the
         // '='. For example, "/Password=x" is logged as "/Password". If there is no '=', the whole
         // argument is kept.
-        if (arg.Contains("Password") || arg.StartsWith("/Settings="))
+        if (arg.Contains("Password") || arg.StartsWith(Args.SettingsParameter))
         {
             int separatorIndex = arg.IndexOf("=");
             return separatorIndex >= 0 ? arg[..separatorIndex] : arg;

@@ -28,7 +28,7 @@ namespace ZenleZa.Quaralix.Backup
 
 			if (!_args.NoWindow)
 			{
-				NativeMethods.AttachConsole(-1);
+				NativeMethods.AttachConsole(NativeMethods.ATTACH_PARENT_PROCESS);
 			}
 
 			Console.CancelKeyPress += (s, e) =>
