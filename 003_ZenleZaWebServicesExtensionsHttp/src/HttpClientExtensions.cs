@@ -93,7 +93,7 @@ public static class HttpClientExtensions
     /// </summary>
     public static HttpClient WithUserAgent(this HttpClient httpClient, string userAgent)
     {
-        httpClient.DefaultRequestHeaders.Add("User-Agent", userAgent);
+        httpClient.DefaultRequestHeaders.Add(Headers.UserAgent, userAgent);
 
         return httpClient;
     }
@@ -103,7 +103,7 @@ public static class HttpClientExtensions
     /// </summary>
     public static HttpClient WithFunctionsKey(this HttpClient httpClient, string key)
     {
-        httpClient.DefaultRequestHeaders.Add("x-functions-key", key);
+        httpClient.DefaultRequestHeaders.Add(Headers.FunctionsKey, key);
 
         return httpClient;
     }

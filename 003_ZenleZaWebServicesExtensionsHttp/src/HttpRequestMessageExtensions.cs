@@ -45,7 +45,7 @@ public static class HttpRequestMessageExtensions
         string token)
     {
         httpRequestMessage.Headers.Add(
-            "Authorization",
+            Headers.Authorization,
              token);
 
         return httpRequestMessage;
@@ -56,14 +56,14 @@ public static class HttpRequestMessageExtensions
     /// </summary>
     public static HttpRequestMessage WithUserAgent(this HttpRequestMessage httpRequestMessage, string userAgent)
     {
-        httpRequestMessage.Headers.Add("User-Agent", userAgent);
+        httpRequestMessage.Headers.Add(Headers.UserAgent, userAgent);
 
         return httpRequestMessage;
     }
     
     public static HttpRequestMessage WithFunctionsKey(this HttpRequestMessage httpRequestMessage, string key)
     {
-        httpRequestMessage.Headers.Add("x-functions-key", key);
+        httpRequestMessage.Headers.Add(Headers.FunctionsKey, key);
 
         return httpRequestMessage;
     }
@@ -83,7 +83,7 @@ public static class HttpRequestMessageExtensions
                 content,
                 settings),
             System.Text.Encoding.UTF8,
-            "application/json");
+            MimeTypes.ApplicationJson);
         
         httpRequestMessage.Content = stringContent;
 
@@ -92,7 +92,7 @@ public static class HttpRequestMessageExtensions
 
     public static HttpRequestMessage WithStringContent(this HttpRequestMessage httpRequestMessage, string content)
     {
-        var stringContent = new StringContent(content, System.Text.Encoding.UTF8, "text/plain");
+        var stringContent = new StringContent(content, System.Text.Encoding.UTF8, MimeTypes.TextPlain);
 
         httpRequestMessage.Content = stringContent;
 
