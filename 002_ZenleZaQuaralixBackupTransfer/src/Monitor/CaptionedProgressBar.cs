@@ -74,7 +74,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
         {
             // After clamping, a total of 0 implies a current of 0, so the bar is empty and there
             // is no division by zero.
-            double progress = _total == 0.0 ? 0.0 : ((double)_current / (double)_total);
+            double progress = _total == 0.0 ? 0.0 : _current / _total;
 
             var graphics = pe.Graphics;
 

@@ -258,7 +258,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
         /// Each action here matches the tooltip set in RefreshJobState. Finished removes the
         /// control. Ready, Paused and Failed start the job. Checking and Transferring stop it.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void playPauseButton_Click(object sender, EventArgs e)
         {
             if(_job.State == TransferJobState.Finished)
             {
@@ -313,14 +313,14 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
         {
             try
             {
-                Uri whatsNewUri;
+                Uri helpUri;
                 // A relative or empty help URL is ignored. The relative path replaces whatever
                 // follows the last '/' of the help URL's path, so a base without a trailing slash
                 // loses its final segment.
-                if (Uri.TryCreate(_helpUrl, UriKind.Absolute, out whatsNewUri))
+                if (Uri.TryCreate(_helpUrl, UriKind.Absolute, out helpUri))
                 {
-                    var webCommitidUri = new Uri(whatsNewUri, GetRedirectUrl());
-                    Process.Start(new ProcessStartInfo(webCommitidUri.AbsoluteUri) { UseShellExecute = true });
+                    var redirectUri = new Uri(helpUri, GetRedirectUrl());
+                    Process.Start(new ProcessStartInfo(redirectUri.AbsoluteUri) { UseShellExecute = true });
                 }
             }
             catch (Exception)
@@ -328,7 +328,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
             }
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void cancelButton_Click(object sender, EventArgs e)
         {
             // The job is cancelled before the control removes itself, because after Dispose the
             // control is gone from its parent.
@@ -383,7 +383,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
             playPauseButton.Size = new System.Drawing.Size(25, 25);
             playPauseButton.TabIndex = 1;
             playPauseButton.UseVisualStyleBackColor = true;
-            playPauseButton.Click += button1_Click;
+            playPauseButton.Click += playPauseButton_Click;
             //
             // pictureBox1
             //
@@ -405,7 +405,7 @@ namespace ZenleZa.Quaralix.BackupTransfer.Monitor
             cancelButton.TabIndex = 3;
             toolTip2.SetToolTip(cancelButton, "Anuluj");
             cancelButton.UseVisualStyleBackColor = true;
-            cancelButton.Click += button2_Click;
+            cancelButton.Click += cancelButton_Click;
             //
             // errorMessageLinkLabel
             //
